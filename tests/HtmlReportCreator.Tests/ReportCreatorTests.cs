@@ -17,8 +17,6 @@ namespace Plugin.SEM.HtmlReportCreator.Tests
                 Directory.Delete(directory, true);
         }
 
-        private static XElement Body(string htmlPath) => XDocument.Load(htmlPath).Root.Element("body");
-
         [Fact]
         public void CreateReportWritesHtmlStylesheetAndLogoIntoTheReportFolder()
         {
@@ -66,7 +64,7 @@ namespace Plugin.SEM.HtmlReportCreator.Tests
             HtmlReportCreator.CreateTestReport(htmlPath);
 
             Assert.True(File.Exists(Path.Combine(directory, "sample", "style.css")));
-            var body = Body(htmlPath).Elements().ToList();
+            var body = XDocument.Load(htmlPath).Root.Element("body").Elements().ToList();
             Assert.Equal(new[] { "header", "section", "section", "div", "section", "footer" }, body.Select(e => e.Name.LocalName));
             Assert.Equal("darker", (string)body[1].Attribute("class"));
             Assert.Equal("flex-grow: 1;", (string)body[1].Attribute("style"));
