@@ -25,7 +25,7 @@ namespace Plugin.SEM.HtmlReportCreator
         /// </summary>
         public static void CreateReport(HtmlReport report, string filePath, bool createSubDirectory = true)
         {
-            var outputDirectory = Path.GetDirectoryName(filePath);
+            var outputDirectory = Path.GetDirectoryName(Path.GetFullPath(filePath));
             if (!Directory.Exists(outputDirectory))
                 Directory.CreateDirectory(outputDirectory);
 
@@ -41,7 +41,8 @@ namespace Plugin.SEM.HtmlReportCreator
             File.WriteAllText(Path.Combine(auxiliaryDirectory, CssFileName), cssContent);
 
             // Store image within output directory.
-            Resources.Brimerel_Scientific_Single_Line_Light.Save(Path.Combine(auxiliaryDirectory, LogoFileName));
+            using (var logo = Resources.Brimerel_Scientific_Single_Line_Light)
+                logo.Save(Path.Combine(auxiliaryDirectory, LogoFileName));
 
             // Create the structure of the web page.
             var htmlDocument = new XDocument(

@@ -54,6 +54,19 @@ namespace Plugin.SEM.HtmlReportCreator.Tests
             Assert.True(File.Exists(Path.Combine(directory, "Brimerel-Scientific-Single-Line-Light.png")));
             Assert.False(Directory.Exists(Path.Combine(directory, "run2")));
             Assert.Equal("style.css", (string)XDocument.Load(htmlPath).Root.Element("head").Element("link").Attribute("href"));
+
+            // A bare file name writes into the current directory.
+            var currentDirectory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = directory;
+            try
+            {
+                HtmlReportCreator.CreateReport(new HtmlReport("Project C", "Heading C"), "run3.html", createSubDirectory: false);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = currentDirectory;
+            }
+            Assert.True(File.Exists(Path.Combine(directory, "run3.html")));
         }
 
         [Fact]
