@@ -31,8 +31,8 @@ namespace Plugin.SEM.HtmlReportCreator
 
             // Empty when no subdirectory is used, so the stylesheet link in the head becomes just
             // "style.css", relative to the HTML file.
-            var filename = createSubDirectory ? Path.GetFileNameWithoutExtension(filePath) : string.Empty;
-            var auxiliaryDirectory = createSubDirectory ? Path.Combine(outputDirectory, filename) : outputDirectory;
+            var subDirectoryName = createSubDirectory ? Path.GetFileNameWithoutExtension(filePath) : string.Empty;
+            var auxiliaryDirectory = createSubDirectory ? Path.Combine(outputDirectory, subDirectoryName) : outputDirectory;
             if (!Directory.Exists(auxiliaryDirectory))
                 Directory.CreateDirectory(auxiliaryDirectory);
 
@@ -52,7 +52,7 @@ namespace Plugin.SEM.HtmlReportCreator
             // The root is the element created just above, so the null-conditional adds below
             // always run.
             var html = htmlDocument.Root;
-            html?.Add(GenerateHtmlHeadElement(report.ProjectName, filename));
+            html?.Add(GenerateHtmlHeadElement(report.ProjectName, subDirectoryName));
             // Header, body content and footer are emitted in this order. GenerateBody copies
             // images into the auxiliary directory, so that directory must already exist here.
             html?.Add(new XElement("body",
